@@ -1,0 +1,117 @@
+/*
+ * Builds a command line from the task's settings, starts the configured helper program to create a
+ * web server application pool, and logs both the arguments and the program's output. NAnt fills
+ * the attribute-bound properties from the build file before calling ExecuteTask. The password
+ * values are masked only in the logged copy of the arguments.
+ */
+using System;
+using System.Linq;
+using System.Text;
+using NAnt.Core;
+using NAnt.Core.Attributes;
+using NAnt.Core.Tasks;
+using System.Diagnostics;
+namespace NAntTasks
+{
+    /// <summary>
+    /// The build file uses this class as an apppoolcreate element, and each property below is
+    /// filled from the XML attribute named on it.
+    /// </summary>
+    [TaskName("apppoolcreate")]
+    public class AppPoolCreateTask : NAntTask
+    {
+        [TaskAttribute("host")]
+        public string Host { get; set; }
+
+        [TaskAttribute("name", Required = true)]
+        public string Name { get; set; }
+
+        [TaskAttribute("managedruntimeversion")]
+        public string ManagedRuntimeVersion { get; set; }
+
+        [TaskAttribute("managedpipelinemode")]
+        public string ManagedPipelineMode { get; set; }
+
+        [TaskAttribute("autostart")]
+        public string AutoStart { get; set; }
+
+        [TaskAttribute("identitytype")]
+        public string IdentityType { get; set; }
+
+        [TaskAttribute("processmodelusername")]
+        public string ProcessModelUsername { get; set; }
+
+        [TaskAttribute("processmodelpassword")]
+        public string ProcessModelPassword { get; set; }
+
+        [TaskAttribute("hostusername")]
+        public string HostUsername { get; set; }
+
+        [TaskAttribute("hostpassword")]
+        public string HostPassword { get; set; }  
+
+        /// <summary>
+        /// The helper program to start, resolved by ProcessStartInfo.
+        /// </summary>
+        [TaskAttribute("executable", Required = true)]
+        public String Executable { get; set; }
+
+        protected override void ExecuteTask()
+        {   
+            Process p = new Process();
+            p.StartInfo = new ProcessStartInfo(Executable);
+            // Each non-empty setting adds a segment of the form " --flag value " with a space on
+            // each side. Values are inserted without quotes, so a value containing spaces reaches
+            // the program as several arguments.
+            StringBuilder arguments = new StringBuilder();
+            if (!String.IsNullOrEmpty(Host))
+                arguments.Append(String.Format(" --host {0} ", Host));
+            // Name is marked Required, so this segment is normally always present.
+            if (!String.IsNullOrEmpty(Name))
+                arguments.Append(String.Format(" --name {0} ", Name ));
+            if (!String.IsNullOrEmpty(ManagedRuntimeVersion))
+                arguments.Append(String.Format(" --managedruntimeversion {0} ", ManagedRuntimeVersion));
+            if (!String.IsNullOrEmpty(ManagedPipelineMode))
+                arguments.Append(String.Format(" --managedpipelinemode {0} ", ManagedPipelineMode));
+            if (!String.IsNullOrEmpty(AutoStart))
+                arguments.Append(String.Format(" --autostart {0} ", AutoStart));
+            if (!String.IsNullOrEmpty(IdentityType))
+                arguments.Append(String.Format(" --identitytype {0} ", IdentityType));
+            if (!String.IsNullOrEmpty(ProcessModelUsername))
+                arguments.Append(String.Format(" --processmodelusername {0} ", ProcessModelUsername));
+            if (!String.IsNullOrEmpty(ProcessModelPassword))
+                arguments.Append(String.Format(" --processmodelpassword {0} ", ProcessModelPassword));
+            if (!String.IsNullOrEmpty(HostUsername))
+                arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
+            if (!String.IsNullOrEmpty(HostPassword))
+                arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+
+            // Masking swaps the exact padded segment: for example " --hostpassword abc " becomes "
+            // --hostpassword ***** ".
+            string loggedArguments = arguments.ToString();
+            if (!String.IsNullOrEmpty(ProcessModelPassword))
+                loggedArguments = loggedArguments.Replace(String.Format(" --processmodelpassword {0} ", ProcessModelPassword), " --processmodelpassword ***** ");
+            if (!String.IsNullOrEmpty(HostPassword))
+                loggedArguments = loggedArguments.Replace(String.Format(" --hostpassword {0} ", HostPassword), " --hostpassword ***** ");
+            Log(Level.Info, "arguments: {0}", loggedArguments);
+            // The arguments are rebuilt from the builder, so the program receives the real,
+            // unmasked passwords.
+            p.StartInfo.Arguments = arguments.ToString();    
+            p.StartInfo.RedirectStandardOutput = true;
+            // Standard output can only be redirected when UseShellExecute is false.
+            p.StartInfo.UseShellExecute = false;
+            p.Start();
+
+
+            String returnValue = "";
+            // Reading all output before WaitForExit stops the program from blocking on a full
+            // output pipe.
+            returnValue += p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            // The whole output is logged as one Info message after the program exits.
+            Log(Level.Info, returnValue);  
+
+        }       
+
+    }
+}
