@@ -133,7 +133,7 @@ namespace NAntTasks
             if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppPoolName));
             if (!String.IsNullOrEmpty(Bindings)) arguments.Append(String.Format(" --bindings {0} ", Bindings));
             if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
-            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
             // Every occurrence of the password text in the line is replaced by eight asterisks.
             // For example, password "web" and name "website" would log " --name ********site ".
             // The unmasked string is what the tool receives.

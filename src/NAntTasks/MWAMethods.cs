@@ -183,7 +183,6 @@ namespace NAntTasks
                         break;
                 }
 
-                Console.WriteLine("AppPool {0}, Property ManagedPipelineMode has been set with the value {1}", name, managedpipelinemode);
                 appPool.ManagedRuntimeVersion = managedruntimeversion;
                 Console.WriteLine("AppPool {0}, Property ManagedRuntimeVersion has been set with the value {1}", name, managedruntimeversion);
             }
