@@ -179,9 +179,20 @@ namespace Microsoft.Web.Administration
             get { return this.FirstOrDefault(e => (string)e.Element.Attribute(_keyName) == key); }
         }
 
+        /// <summary>
+        /// Removes the element with the location-scoped sections of its path and the paths below it.
+        /// </summary>
         public void Remove(T element)
         {
+            string location = LocationPath(element);
+            if (location != null)
+                element.Element.Document.Root.Elements("location").Where(l => ((string)l.Attribute("path") + "/").StartsWith(location + "/")).Remove();
             element.Element.Remove();
+        }
+
+        internal virtual string LocationPath(T element)
+        {
+            return null;
         }
 
         internal T Add(XElement element)
@@ -204,6 +215,11 @@ namespace Microsoft.Web.Administration
     public class SiteCollection : ElementCollection<Site>
     {
         internal SiteCollection(XElement sites) : base(sites, "site", "name", e => new Site(e)) { }
+
+        internal override string LocationPath(Site site)
+        {
+            return site.Name;
+        }
 
         public Site Add(string name, string physicalPath, int port)
         {
@@ -279,6 +295,11 @@ namespace Microsoft.Web.Administration
     public class ApplicationCollection : ElementCollection<Application>
     {
         internal ApplicationCollection(XElement site) : base(site, "application", "path", e => new Application(e)) { }
+
+        internal override string LocationPath(Application application)
+        {
+            return (string)Parent.Attribute("name") + (string)application.Element.Attribute("path");
+        }
 
         public Application Add(string path, string physicalPath)
         {

@@ -70,6 +70,7 @@ namespace NAntTasks.Tests
             Assert.Contains("Deleted Application api in the WebSite Shop", log);
             Assert.False(MWAMethods.ExistsApplication(Server(), "Shop", "api"));
             Assert.Equal(1, MWAMethods.CountApplications(Server(), "Shop"));
+            Assert.Equal(new[] { "Shop" }, Config.Root.Elements("location").Select(l => (string)l.Attribute("path")));
         }
 
         [Fact]
@@ -129,6 +130,7 @@ namespace NAntTasks.Tests
 
             Assert.Contains("Deleted Files FTP Site", log);
             Assert.Equal(0, MWAMethods.CountSites(Server()));
+            Assert.Empty(Config.Root.Elements("location"));
         }
 
         [Fact]
