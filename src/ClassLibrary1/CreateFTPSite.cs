@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using NAnt.Core;
 using NAnt.Core.Attributes;
@@ -155,7 +156,8 @@ namespace ClassLibrary1
         /// <summary>
         /// The argument line is logged first, then handed to the tool unchanged, so the log shows
         /// what the tool receives apart from the masked password. Every value is surrounded by
-        /// single spaces and is not quoted.
+        /// single spaces, and text values are quoted. A tool that exits with a nonzero code fails
+        /// the task.
         /// </summary>
         protected override void ExecuteTask()
         {
@@ -163,8 +165,8 @@ namespace ClassLibrary1
             powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
-            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", Host));
-            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", Name));
+            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", QuoteArgument(Host)));
+            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", QuoteArgument(Name)));
             if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --port {0} ", Port));
             // String.Format renders true as "True", so this adds " --anonymousAuthentication True
             // ". A false value omits the switch rather than sending False.
@@ -172,19 +174,19 @@ namespace ClassLibrary1
             if (BasicAuthentication) arguments.Append(String.Format(" --basicAuthentication {0} ", BasicAuthentication));
             // Path is required, so this pair is present whenever the task runs with valid
             // attributes.
-            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", Path));
-            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppPoolName));
-            if (!String.IsNullOrEmpty(AccessType)) arguments.Append(String.Format(" --accessType {0} ", AccessType));
-            if (!String.IsNullOrEmpty(Users)) arguments.Append(String.Format(" --users {0} ", Users));
-            if (!String.IsNullOrEmpty(SSLControlChannelPolicy)) arguments.Append(String.Format(" --sslControlChannelPolicy {0} ", SSLControlChannelPolicy));
-            if (!String.IsNullOrEmpty(SSLDataChannelPolicy)) arguments.Append(String.Format(" --sslDataChannelPolicy {0} ", SSLDataChannelPolicy));
-            if (!String.IsNullOrEmpty(Permissions)) arguments.Append(String.Format(" --permissions {0} ", Permissions));
-            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
-            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", QuoteArgument(Path)));
+            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", QuoteArgument(AppPoolName)));
+            if (!String.IsNullOrEmpty(AccessType)) arguments.Append(String.Format(" --accessType {0} ", QuoteArgument(AccessType)));
+            if (!String.IsNullOrEmpty(Users)) arguments.Append(String.Format(" --users {0} ", QuoteArgument(Users)));
+            if (!String.IsNullOrEmpty(SSLControlChannelPolicy)) arguments.Append(String.Format(" --sslControlChannelPolicy {0} ", QuoteArgument(SSLControlChannelPolicy)));
+            if (!String.IsNullOrEmpty(SSLDataChannelPolicy)) arguments.Append(String.Format(" --sslDataChannelPolicy {0} ", QuoteArgument(SSLDataChannelPolicy)));
+            if (!String.IsNullOrEmpty(Permissions)) arguments.Append(String.Format(" --permissions {0} ", QuoteArgument(Permissions)));
+            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", QuoteArgument(HostUsername)));
+            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", QuoteArgument(HostPassword)));
 
             // Replace masks every occurrence of the password text, not only the flag's value. For
-            // example, with password "abc" and name "abcsite" the log shows " --name ********site
-            // ". When no password is set, the line is logged as built.
+            // example, with password "abc" and name "abcsite" the log shows ' --name "********site"
+            // '. When no password is set, the line is logged as built.
             Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(HostPassword, "********"));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
@@ -196,13 +198,27 @@ namespace ClassLibrary1
             string console_result = "";
             // ReadToEnd waits for the tool to close its output, so the loop body normally runs
             // once and collects all the text.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
         }
 
+        /// <summary>
+        /// Wraps a value in quotes so that it is passed to the executable as a single argument.
+        /// </summary>
+        internal static string QuoteArgument(string value)
+        {
+            // Follows Windows command-line parsing: backslashes right before a quote are doubled
+            // and the quote itself is escaped, so a"b becomes a\"b.
+            string escaped = Regex.Replace(value, @"(\\*)""", @"$1$1\""");
+            // Trailing backslashes are doubled so they do not escape the closing quote.
+            escaped = Regex.Replace(escaped, @"(\\+)$", @"$1$1");
+            return "\"" + escaped + "\"";
+        }
 
         #endregion
     }

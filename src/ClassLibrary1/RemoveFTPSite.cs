@@ -62,8 +62,8 @@ namespace ClassLibrary1
 
         /// <summary>
         /// Unlike the create tasks, this one logs nothing before the tool runs, so the argument
-        /// line is not echoed. Any failure reported by the tool shows up only as logged text,
-        /// because the exit code is not examined.
+        /// line is not echoed. The tool's output is logged, and a nonzero exit code then fails
+        /// the task.
         /// </summary>
         protected override void ExecuteTask()
         {
@@ -73,10 +73,10 @@ namespace ClassLibrary1
             StringBuilder arguments = new StringBuilder();
             // An empty or omitted host leaves the flag out entirely rather than passing an empty
             // value.
-            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", host));
-            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", name));
-            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", hostusername));
-            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", hostpassword));
+            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", CreateFTPSite.QuoteArgument(host)));
+            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", CreateFTPSite.QuoteArgument(name)));
+            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", CreateFTPSite.QuoteArgument(hostusername)));
+            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", CreateFTPSite.QuoteArgument(hostpassword)));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
@@ -88,11 +88,13 @@ namespace ClassLibrary1
             string console_result = "";
             // The first ReadToEnd returns only after the tool closes its output stream. By then
             // the process has usually exited, so the text is gathered in a single pass.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
         }
 
     }

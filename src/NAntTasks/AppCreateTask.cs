@@ -111,10 +111,10 @@ namespace NAntTasks
             powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
-            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", Host));
-            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", Name));
-            if (!String.IsNullOrEmpty(WebsiteName)) arguments.Append(String.Format(" --websitename {0} ", WebsiteName));
-            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", Path));
+            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
+            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(Name)));
+            if (!String.IsNullOrEmpty(WebsiteName)) arguments.Append(String.Format(" --websitename {0} ", AppRemoveTask.QuoteArgument(WebsiteName)));
+            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", AppRemoveTask.QuoteArgument(Path)));
             // This flag is always appended. When the attribute is omitted, the value is null and
             // String.Format renders it as empty, giving " --enableanonymousauthentication
             // --enablebasicauthentication ... ". The flag is then directly followed by the next
@@ -122,9 +122,9 @@ namespace NAntTasks
             arguments.Append(String.Format(" --enableanonymousauthentication {0} ", this.EnableAnonymousAuthentication));
             arguments.Append(String.Format(" --enablebasicauthentication {0} ", this.EnableBasicAuthentication));
             // The pool flag is added only when a pool name is given.
-            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppPoolName));
-            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
-            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppRemoveTask.QuoteArgument(AppPoolName)));
+            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
+            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
@@ -135,12 +135,14 @@ namespace NAntTasks
             string console_result = "";
             // The loop normally runs once, because ReadToEnd waits until the tool closes its
             // output.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             // Only the tool's stdout reaches the log; stderr is not redirected.
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
         }
 
 

@@ -61,38 +61,38 @@ namespace NAntTasks
             Process p = new Process();
             p.StartInfo = new ProcessStartInfo(Executable);
             // Each non-empty setting adds a segment of the form " --flag value " with a space on
-            // each side. Values are inserted without quotes, so a value containing spaces reaches
-            // the program as several arguments.
+            // each side. Values are quoted, so a value containing spaces reaches the program as one
+            // argument.
             StringBuilder arguments = new StringBuilder();
             if (!String.IsNullOrEmpty(Host))
-                arguments.Append(String.Format(" --host {0} ", Host));
+                arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
             // Name is marked Required, so this segment is normally always present.
             if (!String.IsNullOrEmpty(Name))
-                arguments.Append(String.Format(" --name {0} ", Name ));
+                arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(Name)));
             if (!String.IsNullOrEmpty(ManagedRuntimeVersion))
-                arguments.Append(String.Format(" --managedruntimeversion {0} ", ManagedRuntimeVersion));
+                arguments.Append(String.Format(" --managedruntimeversion {0} ", AppRemoveTask.QuoteArgument(ManagedRuntimeVersion)));
             if (!String.IsNullOrEmpty(ManagedPipelineMode))
-                arguments.Append(String.Format(" --managedpipelinemode {0} ", ManagedPipelineMode));
+                arguments.Append(String.Format(" --managedpipelinemode {0} ", AppRemoveTask.QuoteArgument(ManagedPipelineMode)));
             if (!String.IsNullOrEmpty(AutoStart))
-                arguments.Append(String.Format(" --autostart {0} ", AutoStart));
+                arguments.Append(String.Format(" --autostart {0} ", AppRemoveTask.QuoteArgument(AutoStart)));
             if (!String.IsNullOrEmpty(IdentityType))
-                arguments.Append(String.Format(" --identitytype {0} ", IdentityType));
+                arguments.Append(String.Format(" --identitytype {0} ", AppRemoveTask.QuoteArgument(IdentityType)));
             if (!String.IsNullOrEmpty(ProcessModelUsername))
-                arguments.Append(String.Format(" --processmodelusername {0} ", ProcessModelUsername));
+                arguments.Append(String.Format(" --processmodelusername {0} ", AppRemoveTask.QuoteArgument(ProcessModelUsername)));
             if (!String.IsNullOrEmpty(ProcessModelPassword))
-                arguments.Append(String.Format(" --processmodelpassword {0} ", ProcessModelPassword));
+                arguments.Append(String.Format(" --processmodelpassword {0} ", AppRemoveTask.QuoteArgument(ProcessModelPassword)));
             if (!String.IsNullOrEmpty(HostUsername))
-                arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
+                arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
             if (!String.IsNullOrEmpty(HostPassword))
-                arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+                arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
 
-            // Masking swaps the exact padded segment: for example " --hostpassword abc " becomes "
-            // --hostpassword ***** ".
+            // Masking swaps the exact padded segment: for example ' --hostpassword "abc" ' becomes '
+            // --hostpassword ***** '.
             string loggedArguments = arguments.ToString();
             if (!String.IsNullOrEmpty(ProcessModelPassword))
-                loggedArguments = loggedArguments.Replace(String.Format(" --processmodelpassword {0} ", ProcessModelPassword), " --processmodelpassword ***** ");
+                loggedArguments = loggedArguments.Replace(String.Format(" --processmodelpassword {0} ", AppRemoveTask.QuoteArgument(ProcessModelPassword)), " --processmodelpassword ***** ");
             if (!String.IsNullOrEmpty(HostPassword))
-                loggedArguments = loggedArguments.Replace(String.Format(" --hostpassword {0} ", HostPassword), " --hostpassword ***** ");
+                loggedArguments = loggedArguments.Replace(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)), " --hostpassword ***** ");
             Log(Level.Info, "arguments: {0}", loggedArguments);
             // The arguments are rebuilt from the builder, so the program receives the real,
             // unmasked passwords.
@@ -110,6 +110,8 @@ namespace NAntTasks
             p.WaitForExit();
             // The whole output is logged as one Info message after the program exits.
             Log(Level.Info, returnValue);  
+            if (p.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, p.ExitCode), Location);
 
         }       
 

@@ -65,11 +65,11 @@ namespace NAntTasks
             powerShellProcess.StartInfo = new ProcessStartInfo(executable);
 
             StringBuilder arguments = new StringBuilder();
-            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", host));
-            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", name));
-            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", hostusername));
+            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(host)));
+            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(name)));
+            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
             // The password goes to the tool as a plain command-line argument.
-            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", hostpassword));
+            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
@@ -81,11 +81,13 @@ namespace NAntTasks
             string console_result = "";
             // ReadToEnd returns only when the tool closes its output, so in the usual case the
             // loop runs once. The result is logged at Info level even when it is empty.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
         }
 
     }

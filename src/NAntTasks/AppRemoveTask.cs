@@ -112,6 +112,8 @@ namespace NAntTasks
 
             // The captured output is logged once, after the process has exited.
             Log(Level.Info, output);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, process.ExitCode), Location);
 
 
         }
@@ -119,7 +121,7 @@ namespace NAntTasks
         /// <summary>
         /// Wraps a value in quotes so that it is passed to the executable as a single argument.
         /// </summary>
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             // Follows Windows command-line parsing: backslashes right before a quote are doubled
             // and the quote itself is escaped, so a"b becomes a\"b.

@@ -31,8 +31,7 @@ namespace NAntTasks
         private string _serverautostart;
         private string _apppoolname;
         /// <summary>
-        /// Forwarded as one unquoted token, so the bindings text must contain no spaces to arrive
-        /// as a single argument.
+        /// Forwarded as one quoted argument.
         /// </summary>
         private string _bindings;
         private string _executable;
@@ -112,7 +111,7 @@ namespace NAntTasks
       
         /// <summary>
         /// Logging happens before Start, so the masked argument line precedes the tool's output in
-        /// the build log. The exit code is not examined.
+        /// the build log. A nonzero exit code fails the task after the output is logged.
         /// </summary>
         protected override void ExecuteTask()
         {
@@ -120,22 +119,22 @@ namespace NAntTasks
             powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
-            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", Host));
-            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", Name));
-            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", Path));
+            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
+            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(Name)));
+            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", AppRemoveTask.QuoteArgument(Path)));
             // Booleans always appear, formatted as "True" or "False", e.g. "
             // --enableanonymousauthentication False " when the attribute is omitted.
             arguments.Append(String.Format(" --enableanonymousauthentication {0} ", this.EnableAnonymousAuthentication));
             arguments.Append(String.Format(" --enablebasicauthentication {0} ", this.EnableBasicAuthentication));
             // The serverautostart value is a string, so any text given is passed through
             // unchanged.
-            if (!String.IsNullOrEmpty(ServerAutoStart)) arguments.Append(String.Format(" --serverautostart {0} ", ServerAutoStart));
-            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppPoolName));
-            if (!String.IsNullOrEmpty(Bindings)) arguments.Append(String.Format(" --bindings {0} ", Bindings));
-            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", HostUsername));
-            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", HostPassword));
+            if (!String.IsNullOrEmpty(ServerAutoStart)) arguments.Append(String.Format(" --serverautostart {0} ", AppRemoveTask.QuoteArgument(ServerAutoStart)));
+            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppRemoveTask.QuoteArgument(AppPoolName)));
+            if (!String.IsNullOrEmpty(Bindings)) arguments.Append(String.Format(" --bindings {0} ", AppRemoveTask.QuoteArgument(Bindings)));
+            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
+            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
             // Every occurrence of the password text in the line is replaced by eight asterisks.
-            // For example, password "web" and name "website" would log " --name ********site ".
+            // For example, password "web" and name "website" would log ' --name "********site" '.
             // The unmasked string is what the tool receives.
             Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(HostPassword, "********"));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
@@ -148,11 +147,13 @@ namespace NAntTasks
             string console_result = "";
             // ReadToEnd blocks until the tool closes its output, so the text is usually gathered
             // in a single pass.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
 
         }
         #endregion

@@ -61,10 +61,14 @@ namespace NAntTasks
         private const uint RPC_C_AUTHN_LEVEL_PKT_PRIVACY = 6;
         private const uint RPC_C_IMP_LEVEL_IMPERSONATE = 3;
         private const uint EOAC_DYNAMIC_CLOAKING = 0x40;
+        /// <summary>
+        /// What CoInitializeSecurity returns when the process's COM security is already set.
+        /// </summary>
+        private const uint RPC_E_TOO_LATE = 0x80010119;
 
         /// <summary>
-        /// P/Invoke declaration returning an HRESULT. Logon treats zero as success and any other
-        /// value as failure.
+        /// P/Invoke declaration returning an HRESULT. Logon treats zero and RPC_E_TOO_LATE as
+        /// success and any other value as failure.
         /// </summary>
         [DllImport("OLE32.DLL", EntryPoint = "CoInitializeSecurity")]
         private static extern uint CoInitializeSecurity(IntPtr securityDescriptor,
@@ -303,8 +307,8 @@ namespace NAntTasks
                     "system.ftpServer/security/authorization", siteToBeCreated.Name);
             ConfigurationElementCollection authorizationCollection = authorizationSection.GetCollection();
             // users is a comma-separated list. Each entry gets its own allow rule with the same
-            // accessType and permissions, so "userA,userB" produces two rules.
-            string[] usersArray = users.Split(',');
+            // accessType and permissions, so "userA,userB" produces two rules, and no users none.
+            string[] usersArray = String.IsNullOrEmpty(users) ? new string[0] : users.Split(',');
             foreach (string user in usersArray)
             {
                 ConfigurationElement addAllowUserElement = authorizationCollection.CreateElement();
@@ -318,6 +322,8 @@ namespace NAntTasks
             // control/data pairs listed. Any other pair throws before the commit.
             if(!string.IsNullOrEmpty(sslDataChannelPolicy) || !string.IsNullOrEmpty(sslControlChannelPolicy))
             {
+                sslControlChannelPolicy = sslControlChannelPolicy ?? "";
+                sslDataChannelPolicy = sslDataChannelPolicy ?? "";
                 if (
                        (
                         sslControlChannelPolicy.Equals("SslAllow")
@@ -710,8 +716,9 @@ namespace NAntTasks
                 uint hr = CoInitializeSecurity(IntPtr.Zero, -1, IntPtr.Zero, IntPtr.Zero,
                                                RPC_C_AUTHN_LEVEL_PKT_PRIVACY, RPC_C_IMP_LEVEL_IMPERSONATE, IntPtr.Zero, EOAC_DYNAMIC_CLOAKING, IntPtr.Zero);
 
-                // Any nonzero HRESULT throws, with the code shown as an unsigned decimal number.
-                if (hr != 0)
+                // Any nonzero HRESULT other than RPC_E_TOO_LATE (security already set in this
+                // process) throws, with the code shown as an unsigned decimal number.
+                if (hr != 0 && hr != RPC_E_TOO_LATE)
                     throw new Exception(String.Format("Did not CoInitializeSecurity() successfully! Error: {0}", hr));
 
                 serverManager = ServerManager.OpenRemote(host);

@@ -63,8 +63,8 @@ namespace NAntTasks
 
         /// <summary>
         /// Only values that are set are passed, so with host and credentials omitted the tool
-        /// receives just " --name X ". The exit code is never read; only the output text reaches
-        /// the log.
+        /// receives just ' --name "X" '. The output text reaches the log, and a nonzero exit code
+        /// then fails the task.
         /// </summary>
         protected override void ExecuteTask()
         {
@@ -72,11 +72,11 @@ namespace NAntTasks
             powerShellProcess.StartInfo = new ProcessStartInfo(executable);
 
             StringBuilder arguments = new StringBuilder();
-            // Values are inserted as they are, without quoting, between single spaces.
-            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", host));
-            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", name));
-            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", hostusername));
-            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", hostpassword));
+            // Values are quoted and inserted between single spaces.
+            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(host)));
+            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(name)));
+            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
+            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
@@ -88,11 +88,13 @@ namespace NAntTasks
             string console_result = "";
             // ReadToEnd blocks until the tool closes its output, so the body normally runs once,
             // and the tool's output is drained while it is still running.
-            while (!powerShellProcess.HasExited)
+            do
             {
                 console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            }
+            } while (!powerShellProcess.HasExited);
             Log(Level.Info, console_result);
+            if (powerShellProcess.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
         }
     
     }

@@ -14,10 +14,10 @@ namespace NAntTasks.Tests
         [Fact]
         public void WebSiteCreateAddsTheSiteWithBindingsPoolAndAuthentication()
         {
-            string log = RunNAnt("websitecreate name='Shop' path='/srv/shop' bindings='*:80:;*:443:,0A:FF' apppoolname='ShopPool' " +
+            string log = RunNAnt("websitecreate name='Shop' path='/srv/my shop' bindings='*:80:;*:443:,0A:FF' apppoolname='ShopPool' " +
                                  "serverautostart='false' enablebasicauthentication='true' hostpassword='pw'");
 
-            Assert.Contains("Created WebSite Shop with the path /srv/shop", log);
+            Assert.Contains("Created WebSite Shop with the path /srv/my shop", log);
             Assert.True(MWAMethods.ExistsSite(Server(), "Shop"));
             XElement site = Site("Shop");
             Assert.Equal("false", (string)site.Attribute("serverAutoStart"));
@@ -31,12 +31,12 @@ namespace NAntTasks.Tests
         [Fact]
         public void WebSiteRemoveTakesOutTheSiteWhateverTheCase()
         {
-            Output(() => MWAMethods.CreateWebSite(Server(), "Shop", "/srv/shop", false, false, null, null, "*:80:"));
+            Output(() => MWAMethods.CreateWebSite(Server(), "My Shop", "/srv/shop", false, false, null, null, "*:80:"));
 
-            string log = RunNAnt("websiteremove name='SHOP'");
+            string log = RunNAnt("websiteremove name='MY SHOP'");
 
-            Assert.Contains("Deleted WebSite SHOP", log);
-            Assert.False(MWAMethods.ExistsSite(Server(), "Shop"));
+            Assert.Contains("Deleted WebSite MY SHOP", log);
+            Assert.False(MWAMethods.ExistsSite(Server(), "My Shop"));
         }
 
         [Fact]
@@ -45,13 +45,13 @@ namespace NAntTasks.Tests
             Output(() => MWAMethods.CreateWebSite(Server(), "Shop", "/srv/shop", false, false, null, null, "*:80:"));
 
             // enableanonymousauthentication is omitted, so the tool gets that flag with no value.
-            string log = RunNAnt("appcreate websitename='Shop' name='api' path='/srv/api' apppoolname='ApiPool' enablebasicauthentication='true'");
+            string log = RunNAnt("appcreate websitename='Shop' name='api' path='/srv/my api' apppoolname='ApiPool' enablebasicauthentication='true'");
 
             Assert.Contains("VDir api has been created in the WebSite Shop", log);
             Assert.True(MWAMethods.ExistsApplication(Server(), "Shop", "api"));
             XElement app = Site("Shop").Elements("application").Single(a => (string)a.Attribute("path") == "/api");
             Assert.Equal("ApiPool", (string)app.Attribute("applicationPool"));
-            Assert.Equal("/srv/api", (string)app.Element("virtualDirectory").Attribute("physicalPath"));
+            Assert.Equal("/srv/my api", (string)app.Element("virtualDirectory").Attribute("physicalPath"));
             Assert.Equal("false", (string)Section("Shop/api", "anonymousAuthentication").Attribute("enabled"));
             Assert.Equal("true", (string)Section("Shop/api", "basicAuthentication").Attribute("enabled"));
         }
@@ -77,7 +77,7 @@ namespace NAntTasks.Tests
         public void AppPoolCreateSetsEveryGivenProperty()
         {
             string log = RunNAnt("apppoolcreate name='Pool' managedruntimeversion='v_4_0' managedpipelinemode='classic' autostart='false' " +
-                                 "identitytype='specificuser' processmodelusername='svc' processmodelpassword='secret'");
+                                 "identitytype='specificuser' processmodelusername='svc' processmodelpassword='top secret'");
 
             Assert.Contains("Created AppPool Pool", log);
             Assert.True(MWAMethods.ExistsAppPool(Server(), "Pool"));
@@ -88,29 +88,34 @@ namespace NAntTasks.Tests
             XElement processModel = pool.Element("processModel");
             Assert.Equal("SpecificUser", (string)processModel.Attribute("identityType"));
             Assert.Equal("svc", (string)processModel.Attribute("userName"));
-            Assert.Equal("secret", (string)processModel.Attribute("password"));
+            Assert.Equal("top secret", (string)processModel.Attribute("password"));
         }
 
         [Fact]
         public void AppPoolRemoveTakesOutThePoolWhateverTheCase()
         {
-            Output(() => MWAMethods.CreateAppPool(Server(), "Pool", null, null, null, null, null, null));
+            Output(() => MWAMethods.CreateAppPool(Server(), "App Pool", null, null, null, null, null, null));
 
-            string log = RunNAnt("apppoolremove name='POOL'");
+            string log = RunNAnt("apppoolremove name='APP POOL'");
 
-            Assert.Contains("Deleted AppPool POOL", log);
+            Assert.Contains("Deleted AppPool APP POOL", log);
             Assert.Equal(0, MWAMethods.CountAppPools(Server()));
         }
 
         [Fact]
         public void FtpSiteCreateAddsTheSiteWithOneAllowRulePerUser()
         {
-            string log = RunNAnt("ftpsitecreate name='Files' port='2121' path='/srv/ftp' apppoolname='FtpPool' anonymousauthentication='true' " +
-                                 "accesstype='Allow' users='alice,bob' permissions='Read' sslcontrolchannelpolicy='SslRequire' sslDataChannelPolicy='SslRequire'");
+            string log = RunNAnt("ftpsitecreate name='Files' port='2121' path='/srv/ftp files' apppoolname='FtpPool' anonymousauthentication='true' " +
+                                 "accesstype='Allow' users='alice,bob' permissions='Read' sslcontrolchannelpolicy='SslRequire' sslDataChannelPolicy='SslRequire'",
+                                 "ftpsitecreate name='Open' port='2122' path='/srv/open'",
+                                 "ftpsitecreate name='Bad' port='2123' path='/srv/bad' sslcontrolchannelpolicy='SslAllow' sslDataChannelPolicy='SslRequire' failonerror='false'");
 
             Assert.Contains("Added new FTP Site", log);
-            Assert.True(MWAMethods.ExistsSite(Server(), "Files"));
+            Assert.Contains("ftpsitecreate.exe exited with code 1", log);
+            Assert.Equal(new[] { "Files", "Open" }, Config.Descendants("site").Select(s => (string)s.Attribute("name")));
+            Assert.Empty(Section("Open", "authorization").Elements("add"));
             XElement site = Site("Files");
+            Assert.Equal("/srv/ftp files", (string)site.Descendants("virtualDirectory").Single().Attribute("physicalPath"));
             Assert.Equal("ftp *:2121:", string.Join(";", site.Descendants("binding").Select(b => b.Attribute("protocol").Value + " " + b.Attribute("bindingInformation").Value)));
             Assert.Equal("FtpPool", (string)site.Element("application").Attribute("applicationPool"));
             XElement security = site.Element("ftpServer").Element("security");
@@ -124,11 +129,11 @@ namespace NAntTasks.Tests
         [Fact]
         public void FtpSiteRemoveTakesOutTheSite()
         {
-            Output(() => MWAMethods.CreateFTPSite(Server(), "Files", 21, false, true, "/srv/ftp", null, "Allow", "alice", "Read", null, null));
+            Output(() => MWAMethods.CreateFTPSite(Server(), "My Files", 21, false, true, "/srv/ftp", null, "Allow", "alice", "Read", null, null));
 
-            string log = RunNAnt("ftpsiteremove name='Files'");
+            string log = RunNAnt("ftpsiteremove name='My Files'");
 
-            Assert.Contains("Deleted Files FTP Site", log);
+            Assert.Contains("Deleted My Files FTP Site", log);
             Assert.Equal(0, MWAMethods.CountSites(Server()));
             Assert.Empty(Config.Root.Elements("location"));
         }
@@ -156,14 +161,16 @@ namespace NAntTasks.Tests
         }
 
         [Fact]
-        public void TaskWithAHostLogsOnFirstAndChangesNothingWhenThatFails()
+        public void TaskWithAHostLogsOnFirstAndFailsChangingNothingWhenThatFails()
         {
-            string log = RunNAnt("apppoolcreate host='buildhost' name='Pool' hostusername='deploy' hostpassword='pw'");
+            Output(() => MWAMethods.CreateWebSite(Server(), "Shop", "/srv/shop", false, false, null, null, "*:80:"));
+
+            string log = RunNAnt("websiteremove host='buildhost' name='Shop' hostusername='deploy' hostpassword='pw' failonerror='false'");
 
             Assert.Contains("Logon.LogonUser", log);
             Assert.DoesNotContain("Connected to buildhost", log);
-            Assert.DoesNotContain("Created AppPool", log);
-            Assert.False(System.IO.File.Exists(ConfigPath));
+            Assert.Contains("websiteremove.exe exited with code 1", log);
+            Assert.True(MWAMethods.ExistsSite(Server(), "Shop"));
         }
     }
 }

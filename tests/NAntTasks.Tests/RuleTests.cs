@@ -99,7 +99,7 @@ namespace NAntTasks.Tests
             string log = RunNAnt("websitecreate name='Shop' path='/srv/shop' bindings='*:80:' hostpassword='hidden'",
                                  "apppoolcreate name='Pool' identitytype='SpecificUser' processmodelusername='svc' processmodelpassword='secret'");
 
-            Assert.Contains(" --hostpassword ******** ", log);
+            Assert.Contains(" --hostpassword \"********\" ", log);
             Assert.Contains(" --processmodelpassword ***** ", log);
             Assert.DoesNotContain("hidden", log);
             Assert.DoesNotContain("secret", log);
