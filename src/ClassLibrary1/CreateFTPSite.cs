@@ -184,10 +184,11 @@ namespace ClassLibrary1
             if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", QuoteArgument(HostUsername)));
             if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", QuoteArgument(HostPassword)));
 
-            // Replace masks every occurrence of the password text, not only the flag's value. For
+            // The quoted password is masked first, escaped quotes and all; then Replace masks every
+            // occurrence of the password text, not only the flag's value. For
             // example, with password "abc" and name "abcsite" the log shows ' --name "********site"
             // '. When no password is set, the line is logged as built.
-            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(HostPassword, "********"));
+            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
             powerShellProcess.StartInfo.UseShellExecute = false;

@@ -133,10 +133,11 @@ namespace NAntTasks
             if (!String.IsNullOrEmpty(Bindings)) arguments.Append(String.Format(" --bindings {0} ", AppRemoveTask.QuoteArgument(Bindings)));
             if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
             if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
-            // Every occurrence of the password text in the line is replaced by eight asterisks.
+            // The quoted password is masked first, escaped quotes and all; then every occurrence of
+            // the password text in the line is replaced by eight asterisks.
             // For example, password "web" and name "website" would log ' --name "********site" '.
             // The unmasked string is what the tool receives.
-            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(HostPassword, "********"));
+            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(AppRemoveTask.QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
