@@ -9,11 +9,11 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Text;
-using System.Text.RegularExpressions;
 
 using NAnt.Core;
 using NAnt.Core.Attributes;
 using NAnt.Core.Tasks;
+using NAntTasks;
 
 
 namespace ClassLibrary1
@@ -165,8 +165,8 @@ namespace ClassLibrary1
             powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
-            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", QuoteArgument(Host)));
-            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", QuoteArgument(Name)));
+            if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
+            if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(Name)));
             if (!String.IsNullOrEmpty(Name)) arguments.Append(String.Format(" --port {0} ", Port));
             // String.Format renders true as "True", so this adds " --anonymousAuthentication True
             // ". A false value omits the switch rather than sending False.
@@ -174,21 +174,21 @@ namespace ClassLibrary1
             if (BasicAuthentication) arguments.Append(String.Format(" --basicAuthentication {0} ", BasicAuthentication));
             // Path is required, so this pair is present whenever the task runs with valid
             // attributes.
-            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", QuoteArgument(Path)));
-            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", QuoteArgument(AppPoolName)));
-            if (!String.IsNullOrEmpty(AccessType)) arguments.Append(String.Format(" --accessType {0} ", QuoteArgument(AccessType)));
-            if (!String.IsNullOrEmpty(Users)) arguments.Append(String.Format(" --users {0} ", QuoteArgument(Users)));
-            if (!String.IsNullOrEmpty(SSLControlChannelPolicy)) arguments.Append(String.Format(" --sslControlChannelPolicy {0} ", QuoteArgument(SSLControlChannelPolicy)));
-            if (!String.IsNullOrEmpty(SSLDataChannelPolicy)) arguments.Append(String.Format(" --sslDataChannelPolicy {0} ", QuoteArgument(SSLDataChannelPolicy)));
-            if (!String.IsNullOrEmpty(Permissions)) arguments.Append(String.Format(" --permissions {0} ", QuoteArgument(Permissions)));
-            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", QuoteArgument(HostUsername)));
-            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", QuoteArgument(HostPassword)));
+            if (!String.IsNullOrEmpty(Path)) arguments.Append(String.Format(" --path {0} ", AppRemoveTask.QuoteArgument(Path)));
+            if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppRemoveTask.QuoteArgument(AppPoolName)));
+            if (!String.IsNullOrEmpty(AccessType)) arguments.Append(String.Format(" --accessType {0} ", AppRemoveTask.QuoteArgument(AccessType)));
+            if (!String.IsNullOrEmpty(Users)) arguments.Append(String.Format(" --users {0} ", AppRemoveTask.QuoteArgument(Users)));
+            if (!String.IsNullOrEmpty(SSLControlChannelPolicy)) arguments.Append(String.Format(" --sslControlChannelPolicy {0} ", AppRemoveTask.QuoteArgument(SSLControlChannelPolicy)));
+            if (!String.IsNullOrEmpty(SSLDataChannelPolicy)) arguments.Append(String.Format(" --sslDataChannelPolicy {0} ", AppRemoveTask.QuoteArgument(SSLDataChannelPolicy)));
+            if (!String.IsNullOrEmpty(Permissions)) arguments.Append(String.Format(" --permissions {0} ", AppRemoveTask.QuoteArgument(Permissions)));
+            if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
+            if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
 
             // The quoted password is masked first, escaped quotes and all; then Replace masks every
             // occurrence of the password text, not only the flag's value. For
             // example, with password "abc" and name "abcsite" the log shows ' --name "********site"
             // '. When no password is set, the line is logged as built.
-            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
+            Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(AppRemoveTask.QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
             powerShellProcess.StartInfo.UseShellExecute = false;
@@ -208,18 +208,6 @@ namespace ClassLibrary1
                 throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
         }
 
-        /// <summary>
-        /// Wraps a value in quotes so that it is passed to the executable as a single argument.
-        /// </summary>
-        internal static string QuoteArgument(string value)
-        {
-            // Follows Windows command-line parsing: backslashes right before a quote are doubled
-            // and the quote itself is escaped, so a"b becomes a\"b.
-            string escaped = Regex.Replace(value, @"(\\*)""", @"$1$1\""");
-            // Trailing backslashes are doubled so they do not escape the closing quote.
-            escaped = Regex.Replace(escaped, @"(\\+)$", @"$1$1");
-            return "\"" + escaped + "\"";
-        }
 
         #endregion
     }

@@ -10,6 +10,7 @@ using System.Text;
 using NAnt.Core;
 using NAnt.Core.Attributes;
 using NAnt.Core.Tasks;
+using NAntTasks;
 
 
 namespace ClassLibrary1
@@ -73,10 +74,10 @@ namespace ClassLibrary1
             StringBuilder arguments = new StringBuilder();
             // An empty or omitted host leaves the flag out entirely rather than passing an empty
             // value.
-            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", CreateFTPSite.QuoteArgument(host)));
-            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", CreateFTPSite.QuoteArgument(name)));
-            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", CreateFTPSite.QuoteArgument(hostusername)));
-            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", CreateFTPSite.QuoteArgument(hostpassword)));
+            if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(host)));
+            if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(name)));
+            if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
+            if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
             powerShellProcess.StartInfo.Arguments = arguments.ToString();
 
             powerShellProcess.StartInfo.RedirectStandardOutput = true;
