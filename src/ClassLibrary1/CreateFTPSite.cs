@@ -161,8 +161,8 @@ namespace ClassLibrary1
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
             if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
@@ -189,23 +189,23 @@ namespace ClassLibrary1
             // example, with password "abc" and name "abcsite" the log shows ' --name "********site"
             // '. When no password is set, the line is logged as built.
             Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(AppRemoveTask.QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.UseShellExecute = false;
 
             // The process is started only after the masked line has been logged, so that log entry
             // appears before any tool output.
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // ReadToEnd waits for the tool to close its output, so the loop body normally runs
             // once and collects all the text.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, process.ExitCode), Location);
         }
 
 

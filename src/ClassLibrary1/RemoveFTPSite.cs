@@ -68,8 +68,8 @@ namespace ClassLibrary1
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(executable);
 
             StringBuilder arguments = new StringBuilder();
             // An empty or omitted host leaves the flag out entirely rather than passing an empty
@@ -78,24 +78,24 @@ namespace ClassLibrary1
             if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(name)));
             if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
             if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.Arguments = arguments.ToString();
 
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardOutput = true;
             // Turning off shell execution is required for the redirect set on the line above to
             // take effect.
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = false;
 
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // The first ReadToEnd returns only after the tool closes its output stream. By then
             // the process has usually exited, so the text is gathered in a single pass.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, process.ExitCode), Location);
         }
 
     }

@@ -107,8 +107,8 @@ namespace NAntTasks
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
             if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
@@ -125,24 +125,24 @@ namespace NAntTasks
             if (!String.IsNullOrEmpty(AppPoolName)) arguments.Append(String.Format(" --apppoolname {0} ", AppRemoveTask.QuoteArgument(AppPoolName)));
             if (!String.IsNullOrEmpty(HostUsername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(HostUsername)));
             if (!String.IsNullOrEmpty(HostPassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(HostPassword)));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.Arguments = arguments.ToString();
 
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardOutput = true;
             // Shell execution must be off for the redirected output stream to be available.
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = false;
 
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // The loop normally runs once, because ReadToEnd waits until the tool closes its
             // output.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             // Only the tool's stdout reaches the log; stderr is not redirected.
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, process.ExitCode), Location);
         }
 
 

@@ -58,8 +58,8 @@ namespace NAntTasks
 
         protected override void ExecuteTask()
         {   
-            Process p = new Process();
-            p.StartInfo = new ProcessStartInfo(Executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(Executable);
             // Each non-empty setting adds a segment of the form " --flag value " with a space on
             // each side. Values are quoted, so a value containing spaces reaches the program as one
             // argument.
@@ -96,22 +96,22 @@ namespace NAntTasks
             Log(Level.Info, "arguments: {0}", loggedArguments);
             // The arguments are rebuilt from the builder, so the program receives the real,
             // unmasked passwords.
-            p.StartInfo.Arguments = arguments.ToString();    
-            p.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.Arguments = arguments.ToString();    
+            process.StartInfo.RedirectStandardOutput = true;
             // Standard output can only be redirected when UseShellExecute is false.
-            p.StartInfo.UseShellExecute = false;
-            p.Start();
+            process.StartInfo.UseShellExecute = false;
+            process.Start();
 
 
             String returnValue = "";
             // Reading all output before WaitForExit stops the program from blocking on a full
             // output pipe.
-            returnValue += p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
+            returnValue += process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
             // The whole output is logged as one Info message after the program exits.
             Log(Level.Info, returnValue);  
-            if (p.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", Executable, p.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, process.ExitCode), Location);
 
         }       
 

@@ -61,8 +61,8 @@ namespace NAntTasks
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(executable);
 
             StringBuilder arguments = new StringBuilder();
             if (!String.IsNullOrEmpty(host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(host)));
@@ -70,24 +70,24 @@ namespace NAntTasks
             if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
             // The password goes to the tool as a plain command-line argument.
             if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.Arguments = arguments.ToString();
 
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardOutput = true;
             // Shell execution must be off for the standard-output redirect to be accepted by
             // Process.Start.
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = false;
 
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // ReadToEnd returns only when the tool closes its output, so in the usual case the
             // loop runs once. The result is logged at Info level even when it is empty.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, process.ExitCode), Location);
         }
 
     }

@@ -115,8 +115,8 @@ namespace NAntTasks
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(Executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(Executable);
 
             StringBuilder arguments = new StringBuilder();
             if (!String.IsNullOrEmpty(Host)) arguments.Append(String.Format(" --host {0} ", AppRemoveTask.QuoteArgument(Host)));
@@ -138,23 +138,23 @@ namespace NAntTasks
             // For example, password "web" and name "website" would log ' --name "********site" '.
             // The unmasked string is what the tool receives.
             Log(Level.Info, String.IsNullOrEmpty(HostPassword) ? arguments.ToString() : arguments.ToString().Replace(AppRemoveTask.QuoteArgument(HostPassword), "\"********\"").Replace(HostPassword, "********"));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.Arguments = arguments.ToString();
 
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.UseShellExecute = false;
 
             // The tool starts only after the masked argument line has been written to the log.
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // ReadToEnd blocks until the tool closes its output, so the text is usually gathered
             // in a single pass.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", Executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", Executable, process.ExitCode), Location);
 
         }
         #endregion

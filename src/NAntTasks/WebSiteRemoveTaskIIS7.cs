@@ -68,8 +68,8 @@ namespace NAntTasks
         /// </summary>
         protected override void ExecuteTask()
         {
-            Process powerShellProcess = new Process();
-            powerShellProcess.StartInfo = new ProcessStartInfo(executable);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo(executable);
 
             StringBuilder arguments = new StringBuilder();
             // Values are quoted and inserted between single spaces.
@@ -77,24 +77,24 @@ namespace NAntTasks
             if (!String.IsNullOrEmpty(name)) arguments.Append(String.Format(" --name {0} ", AppRemoveTask.QuoteArgument(name)));
             if (!String.IsNullOrEmpty(hostusername)) arguments.Append(String.Format(" --hostusername {0} ", AppRemoveTask.QuoteArgument(hostusername)));
             if (!String.IsNullOrEmpty(hostpassword)) arguments.Append(String.Format(" --hostpassword {0} ", AppRemoveTask.QuoteArgument(hostpassword)));
-            powerShellProcess.StartInfo.Arguments = arguments.ToString();
+            process.StartInfo.Arguments = arguments.ToString();
 
-            powerShellProcess.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardOutput = true;
             // Standard output can only be redirected when UseShellExecute is false; otherwise
             // Start throws.
-            powerShellProcess.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = false;
 
-            powerShellProcess.Start();
+            process.Start();
             string console_result = "";
             // ReadToEnd blocks until the tool closes its output, so the body normally runs once,
             // and the tool's output is drained while it is still running.
             do
             {
-                console_result += powerShellProcess.StandardOutput.ReadToEnd();
-            } while (!powerShellProcess.HasExited);
+                console_result += process.StandardOutput.ReadToEnd();
+            } while (!process.HasExited);
             Log(Level.Info, console_result);
-            if (powerShellProcess.ExitCode != 0)
-                throw new BuildException(String.Format("{0} exited with code {1}", executable, powerShellProcess.ExitCode), Location);
+            if (process.ExitCode != 0)
+                throw new BuildException(String.Format("{0} exited with code {1}", executable, process.ExitCode), Location);
         }
     
     }
