@@ -395,18 +395,18 @@ namespace NAntTasks
 
             // Set once the site exists. The first entry, whatever its protocol, creates the site,
             // and later entries are added to it as extra bindings.
-            bool isFirst = false;
+            bool siteCreated = false;
             for (int i = 0; i < bindingsArray.Count(); i++)
             {
                 BindingInfo binding = bindingsArray[i];
                 if (binding.protocol.Equals("http"))
                 {
-                    if (!isFirst)
+                    if (!siteCreated)
                     {
                         // The site is created with an http binding taken from this entry's binding
                         // information.
                         site = serverManager.Sites.Add(name, "http", binding.iisBinding, path);
-                        isFirst = true;
+                        siteCreated = true;
                         Console.WriteLine("Created WebSite {0} with the path {1}", name, path);
                         Console.WriteLine("Created the first binding: protocol {0}, iisBinding {1}",
                             binding.protocol, binding.iisBinding);
@@ -423,12 +423,12 @@ namespace NAntTasks
                 }
                 if (binding.protocol.Equals("https"))
                 {
-                    if (!isFirst)
+                    if (!siteCreated)
                     {
                         // The https overload of Sites.Add takes the certificate hash as bytes, so
                         // "AB:CD" becomes {0xAB, 0xCD}.
                         site = serverManager.Sites.Add(name, binding.iisBinding, path, CertHashStringToByteArray(binding.certificateHash));
-                        isFirst = true;
+                        siteCreated = true;
                         Console.WriteLine("Created WebSite {0} with the path {1}", name, path);
                         Console.WriteLine("Created first binding: protocol {0}, iisBinding {1}, certificateHash {2}",
                             binding.protocol, binding.iisBinding, binding.certificateHash);
@@ -781,21 +781,21 @@ namespace NAntTasks
             int index = 0;
             foreach (string str in splittedBindings)
             {
-                string[] splitted2 = str.Split(',');
+                string[] splittedEntry = str.Split(',');
                 bindingsInfo[index] = new BindingInfo();
                 // An entry with exactly one comma becomes https, so "*:443:,AB:CD" gives binding
                 // "*:443:" and hash "AB:CD". Any other entry is http and uses the text before its
                 // first comma, so "*:80:" gives binding "*:80:".
-                if (splitted2.Count() == 2)
+                if (splittedEntry.Count() == 2)
                 {
                     bindingsInfo[index].protocol = "https";
-                    bindingsInfo[index].iisBinding = splitted2[0];
-                    bindingsInfo[index].certificateHash = splitted2[1];
+                    bindingsInfo[index].iisBinding = splittedEntry[0];
+                    bindingsInfo[index].certificateHash = splittedEntry[1];
                 }
                 else
                 {
                     bindingsInfo[index].protocol = "http";
-                    bindingsInfo[index].iisBinding = splitted2[0];
+                    bindingsInfo[index].iisBinding = splittedEntry[0];
                     bindingsInfo[index].certificateHash = "";
                 }
                 index++;
