@@ -103,10 +103,9 @@ namespace NAntTasks
             process.Start();
 
 
-            String returnValue = "";
             // Reading all output before WaitForExit stops the program from blocking on a full
             // output pipe.
-            returnValue += process.StandardOutput.ReadToEnd();
+            String returnValue = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             // The whole output is logged as one Info message after the program exits.
             Log(Level.Info, returnValue);  
